@@ -1063,7 +1063,7 @@ namespace Infragistics.WebUI.Util.Serialization
                                     // Object-typed properties get the raw attribute string, since
                                     // no converter target type is known.
                                     if ( prop.PropertyType != typeof( object ) )
-                                        propertyValue = prop.Converter.ConvertFromString( (string)propertyValue );
+                                        propertyValue = prop.Converter.ConvertFromString( null, System.Globalization.CultureInfo.CurrentCulture, (string)propertyValue );
 
                                     prop.SetValue( ownerObj, propertyValue );
                                 }
