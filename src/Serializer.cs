@@ -245,12 +245,12 @@ namespace Infragistics.WebUI.Util.Serialization
                 return;
 
             Serializer s = new Serializer( target );
-            // The writer is neither flushed nor closed, so the caller's stream stays open;
-            // buffered output is written only when the XmlTextWriter flushes.
+            // The writer is flushed but not closed, so the caller's stream stays open.
             XmlTextWriter writer = new XmlTextWriter( fileStream, Encoding.UTF8 );
             writer.Formatting = Formatting.Indented;
             s.PresetType = presetType;
             s.WriteLayoutToXml( writer, s.GetPresetHeader( name, desc, presetType ) );
+            writer.Flush();
             s = null;
             writer = null;
         }
@@ -667,9 +667,8 @@ namespace Infragistics.WebUI.Util.Serialization
             if ( target == null || xtw == null )
                 return;
 
-            // The header and the layout are both read from this one stream; the layout read only
-            // sees what is left after the header read, and only a FileStream gives a non-null
-            // reader.
+            // The header and the layout are both read from this one stream; the header read
+            // leaves the stream where it found it.
             PresetInfo presetInfo = PresetInfo.LoadFromXml( xtw, target );
             Serializer s = new Serializer( target );
             if ( presetInfo != null )
@@ -758,8 +757,7 @@ namespace Infragistics.WebUI.Util.Serialization
                                         , null
                                         , XmlSpace.None );
 
-            // Only strings, FileStreams and TextReaders are handled; any other stream type,
-            // including a MemoryStream, yields a null reader.
+            // Strings, Streams and TextReaders are handled; anything else yields a null reader.
             if ( stream is String )
             {
                 try
@@ -772,9 +770,9 @@ namespace Infragistics.WebUI.Util.Serialization
                 {
                 }
             }
-            else if ( stream is System.IO.FileStream )
+            else if ( stream is System.IO.Stream )
             {
-                xmlReader = new XmlTextReader( (System.IO.FileStream)stream, XmlNodeType.Document, pctx );
+                xmlReader = new XmlTextReader( (System.IO.Stream)stream, XmlNodeType.Document, pctx );
             }
             else if ( stream is System.IO.TextReader )
             {
