@@ -59,15 +59,14 @@ namespace Infragistics.WebUI.Util.Serialization
         }
 
         /// <summary>
-        /// Name and description are put inside attribute quotes without escaping, so a quote or
-        /// angle bracket in them yields malformed header text. The string is written as an XML
-        /// comment, not an element.
+        /// Name and description are escaped and put inside attribute quotes. The string is written
+        /// as an XML comment, not an element.
         /// </summary>
         private string GetPresetHeader( string name, string desc, PresetType presetType )
         {
             return string.Format( "<PresetInfo {0} {1} {2} />",
-                ( name != null && name.Length > 0 ) ? string.Format( "PresetName=\"{0}\"", name ) : string.Empty,
-                ( desc != null && desc.Length > 0 ) ? string.Format( "PresetDescription=\"{0}\"", desc ) : string.Empty,
+                ( name != null && name.Length > 0 ) ? string.Format( "PresetName=\"{0}\"", System.Security.SecurityElement.Escape( name ) ) : string.Empty,
+                ( desc != null && desc.Length > 0 ) ? string.Format( "PresetDescription=\"{0}\"", System.Security.SecurityElement.Escape( desc ) ) : string.Empty,
                 string.Format( "PresetType=\"{0}\"", Enum.GetName( typeof( PresetType ), presetType ) ) );
         }
 
