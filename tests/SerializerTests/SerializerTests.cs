@@ -213,7 +213,7 @@ namespace SerializerTests
 			StringWriter writer = new StringWriter();
 			Serializer.SaveAsXml( Sample(), writer );
 			target = EmptyTarget();
-			Serializer.LoadFromXml( target, new MemoryStream( Encoding.UTF8.GetBytes( writer.ToString().Replace( "utf-16", "utf-8" ) ) ), false );
+			Serializer.LoadFromXml( target, new MemoryStream( Encoding.Unicode.GetBytes( writer.ToString() ) ), false );
 			Assert.Equal( "Navy", target.BackColor.Name );
 		}
 
