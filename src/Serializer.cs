@@ -213,11 +213,16 @@ namespace Infragistics.WebUI.Util.Serialization
             wr.Formatting = Formatting.Indented;
 
             Serializer s = new Serializer( target );
-            // PresetType is left at All, so with a filter document every filtered property is
-            // written.
-            s.WriteLayoutToXml( wr, s.GetPresetHeader( presetInfo.Name, presetInfo.Description, presetInfo.PresetType ) );
-
-            wr.Close();
+            // The PresetInfo's type picks the filtered properties, as the header claims.
+            s.PresetType = presetInfo.PresetType;
+            try
+            {
+                s.WriteLayoutToXml( wr, s.GetPresetHeader( presetInfo.Name, presetInfo.Description, presetInfo.PresetType ) );
+            }
+            finally
+            {
+                wr.Close();
+            }
         }
 
 		public static void SavePreset( ISupportPresetSerialization target, TextWriter textWriter, string name, string desc, PresetType presetType )
@@ -278,11 +283,17 @@ namespace Infragistics.WebUI.Util.Serialization
 
             Serializer s = new Serializer(target);
             s.PresetType = presetType;
-            s.WriteLayoutToXml(wrtr, s.GetPresetHeader( name, desc, presetType ));
-            // Flush comes before Close so that all buffered XML reaches the file before the handle
-            // is released.
-            wrtr.Flush();
-            wrtr.Close();
+            try
+            {
+                s.WriteLayoutToXml(wrtr, s.GetPresetHeader( name, desc, presetType ));
+                // Flush comes before Close so that all buffered XML reaches the file before the handle
+                // is released.
+                wrtr.Flush();
+            }
+            finally
+            {
+                wrtr.Close();
+            }
             s = null;
 		}
 
@@ -653,8 +664,14 @@ namespace Infragistics.WebUI.Util.Serialization
                         s.presetType = presetInfo.PresetType;
                     // The reset is filtered by the exclusion document from the target, and
                     // presetType picks which filtered list applies.
-                    s.ReadLayoutFromXml( s.GetXmlReader( fileStream ), reset );
-                    fileStream.Close();
+                    try
+                    {
+                        s.ReadLayoutFromXml( s.GetXmlReader( fileStream ), reset );
+                    }
+                    finally
+                    {
+                        fileStream.Close();
+                    }
                     fileStream = null;
                     s = null;
                 }

@@ -104,7 +104,7 @@ namespace SerializerTests
 				Assert.Equal( PresetType.Behavior, read.PresetType );
 			}
 			XmlElement root = Parse( File.ReadAllText( path ) ).DocumentElement;
-			Assert.Equal( "Navy", root.GetAttribute( "BackColor" ) );
+			Assert.False( root.HasAttribute( "BackColor" ) );
 			Assert.Equal( "Tip", root.GetAttribute( "ToolTip" ) );
 		}
 
