@@ -946,7 +946,7 @@ namespace Infragistics.WebUI.Util.Serialization
 						// of the whole load.
 						int index = Convert.ToInt32( xmlNode.Attributes[ "Index" ].Value );
 						object obj = xmlNode.Attributes[ "Value" ].Value;
-						TypeConverter converter = TypeDescriptor.GetConverter( ((Array)array).GetType().GetElementType() );
+						TypeConverter converter = TypeDescriptor.GetConverter( array.GetType().GetElementType() );
 						if ( converter != null && converter.CanConvertFrom( typeof( System.String ) ) )
 							obj = converter.ConvertFromString( (string)obj );
 
