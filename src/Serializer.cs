@@ -678,18 +678,18 @@ namespace Infragistics.WebUI.Util.Serialization
             }
         }
 
-        public static void LoadPreset( ISupportPresetSerialization target, Stream xtw, bool reset )
+        public static void LoadPreset( ISupportPresetSerialization target, Stream stream, bool reset )
         {
-            if ( target == null || xtw == null )
+            if ( target == null || stream == null )
                 return;
 
             // The header and the layout are both read from this one stream; the header read
             // leaves the stream where it found it.
-            PresetInfo presetInfo = PresetInfo.LoadFromXml( xtw, target );
+            PresetInfo presetInfo = PresetInfo.LoadFromXml( stream, target );
             Serializer s = new Serializer( target );
             if ( presetInfo != null )
                 s.presetType = presetInfo.PresetType;
-            s.ReadLayoutFromXml( s.GetXmlReader( xtw ), reset );
+            s.ReadLayoutFromXml( s.GetXmlReader( stream ), reset );
             s = null;
         }
 
