@@ -620,7 +620,7 @@ namespace Infragistics.WebUI.Util.Serialization
 		/// <summary>
 		/// Loads layout from a XML string fragment.
 		/// </summary>
-		/// <param name="XmlFragment">Xml fragment represetnting layout information.</param>
+		/// <param name="XmlFragment">Xml fragment representing layout information.</param>
 		[EditorBrowsable( EditorBrowsableState.Never ), Browsable( false )]
 		public static void LoadFromXml( object target, string XmlFragment, bool reset )
 		{
@@ -855,7 +855,7 @@ namespace Infragistics.WebUI.Util.Serialization
         }
 
         /// <summary>
-        /// Finds the node that represetnt the control's serialized representation.
+        /// Finds the node that represents the control's serialized representation.
         /// </summary>
         /// <param name="node">Xml node to begin search.</param>
         /// <param name="componentName">the component's name, whose node will be identified.</param>
@@ -884,7 +884,7 @@ namespace Infragistics.WebUI.Util.Serialization
 		}
 
         /// <summary>
-        /// Processes XML node's data chghaning the specified object's properties recursively.
+        /// Processes XML node's data changing the specified object's properties recursively.
         /// </summary>
         /// <param name="control">The main control.</param>
         /// <param name="node">The Xml node.</param>
@@ -896,7 +896,7 @@ namespace Infragistics.WebUI.Util.Serialization
         }
 
         /// <summary>
-        /// Processes XML node's data chghaning the specified object's properties recursively.
+        /// Processes XML node's data changing the specified object's properties recursively.
         /// </summary>
         /// <param name="node">The Xml node.</param>
         /// <param name="currentObj">The object to whom the XML probably will be applied.</param>
@@ -1095,7 +1095,7 @@ namespace Infragistics.WebUI.Util.Serialization
                     // than set.
                     PropertyDescriptor prop = TypeDescriptor.GetProperties( currentObj ).Find( xmlNode.Name, ignoreCase );
            
-                    // try locating cooresponding descriptor in filter tree...
+                    // try locating corresponding descriptor in filter tree...
                     //
                     XmlNode filterChildNode = null;
                     if ( null != filterNode && null != filterNode.ChildNodes && prop != null )
